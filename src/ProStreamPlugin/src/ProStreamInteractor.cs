@@ -44,7 +44,7 @@ namespace Solrovan
 		{
 			if (null != ConnSocket)
 			{
-				ConnSocket.Shutdown(SocketShutdown.Both | SocketShutdown.Receive);
+				ConnSocket.Shutdown(SocketShutdown.Both);
 				ConnSocket.Close();
 				ConnSocket = null;
 			}
