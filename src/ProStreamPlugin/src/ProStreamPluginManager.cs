@@ -20,13 +20,13 @@ namespace Solrovan
 		private System.Timers.Timer TimerNotify;
 		
 		public ProStreamPluginManager(String pluginId, String ipAddress, int port, String playerId,
-			List<MediaType> metadataType)
+			List<MediaType> metadataTypes)
 		{
 			this.PluginId = pluginId;
 			this.IpAddress = ipAddress;
 			this.Port = port;
 			this.PlayerId = playerId;
-			this.mediaTypes = metadataType;
+			this.mediaTypes = metadataTypes;
 		}
 		
 		public void Activate()
